@@ -30,6 +30,17 @@ namespace Umbar_3
         /// replaces it on Load.
         /// </summary>
         public string PathUpdatesClosedCircle = @"\\updates-host.example\Umbar\";
+        /// <summary>
+        /// Addresses of the outside servers, public fields like the one above, so the settings
+        /// file can point them elsewhere.
+        /// </summary>
+        public string LinkNSDOpenedCircle = "https://sd-opened.example/";
+        public string LinkNSDClosedCircle = "https://sd-closed.example/";
+        public string LinkServiceManager = "https://buh2012.budget.gov.ru/buh2012/sm";
+        public string LinkEmployeesBase = "https://buh2012.budget.gov.ru/buh2012/zkgu/415";
+        public string LinkRUNBP = "https://budget.gov.ru/epbs/registry/ubpandnubp";
+        public string LinkWeather = "https://api.openweathermap.org/data/2.5/weather";
+        public string LinkCalendar = "https://isdayoff.ru/api/getdata";
         public CircleType CircleType;
         public string? ActiveСertificateSN { get; set; }
         public string? Login_NSD { get; set; }

@@ -13,7 +13,7 @@ namespace Umbar_3.Classes
     class Employees
     {
         static string JsonName = "employees.json";
-        static string link = "https://buh2012.budget.gov.ru/buh2012/zkgu/415";
+        static string link => MySettings.Settings.LinkEmployeesBase;
         public static ObservableCollection<EmployeesClass> EmployeesCollection = null;
         static string GetStringFromXML(string xml)
         {
@@ -36,7 +36,7 @@ namespace Umbar_3.Classes
             OneC client = new OneC();
             // Logout runs only after a successful Auth, and only once the employee XML has been
             // fetched.
-            if (await client.Auth(link, true))
+            if (await client.Auth(link, true) == OneC.AuthReturnCode.Success)
             {
                 string xml = await client.GetEmployeesXML();
                 await client.Logout();

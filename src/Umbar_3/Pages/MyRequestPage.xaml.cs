@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Umbar_3.Classes;
-using Umbar_3.PassClasses.NSD_Classes.MyRequestComments;
+using static Umbar_3.PassClasses.NSD_Classes.MyRequestComments;
 using Umbar_3.Windows;
 
 namespace Umbar_3.Pages

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using Umbar_3.Classes.Designs;
 using System.Windows.Data;
 
 namespace Umbar_3.Pages

@@ -1,4 +1,4 @@
-namespace Umbar_2.classes
+namespace Umbar_3.Classes
 {
     using System;
     using System.IO;
@@ -32,12 +32,12 @@ namespace Umbar_2.classes
         /// <summary>
         ///     Асинхронный метод проверки обновленной версии
         /// </summary>
-        static async Task Remote_Update_Local(bool ПоказыватьСообщениеОшибки)
+        static async Task<bool> Remote_Update_Local(bool ПоказыватьСообщениеОшибки)
         {
             try
             {
                 IsError = false;
-                var url_portal = Settings.MySettings.ПутьОбновлениеЗКВС + @"\" + _file;
+                var url_portal = MySettings.Settings.PathUpdatesClosedCircle + @"\" + _file;
                 Version _version = new Version(FileVersionInfo.GetVersionInfo(url_portal).FileVersion);
                 if (_version > Assembly.GetExecutingAssembly().GetName().Version)
                 {
@@ -51,6 +51,7 @@ namespace Umbar_2.classes
                     File.Copy(path_downloadedfile, AppDomain.CurrentDomain.BaseDirectory + _file);
                     Process.Start(System.Windows.Application.ResourceAssembly.Location);
                     Process.GetCurrentProcess().Kill();
+                    return true;
                 }
             }
             catch (Exception e)
@@ -58,12 +59,12 @@ namespace Umbar_2.classes
                 if (ПоказыватьСообщениеОшибки)
                     System.Windows.MessageBox.Show(e.Message, "Ошибка", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
                 IsError = true;
-                DispatcherControls.ЗаписатьЛог(e.ToString(), TypeErrors.Error);
+                Logger.Write(Logger.TypeLogs.Updater, e.ToString());
             }
-            await Remote_Update_USB_Drive();
+            return await Remote_Update_USB_Drive();
         }
 
-        static async Task Remote_Update_GitHub(bool ПоказыватьСообщениеОшибки)
+        static async Task<bool> Remote_Update_GitHub(bool ПоказыватьСообщениеОшибки)
         {
             HttpStatusCode code = new HttpStatusCode();
             try
@@ -88,6 +89,7 @@ namespace Umbar_2.classes
                         File.Copy(path_downloadedfile, AppDomain.CurrentDomain.BaseDirectory + _file);
                         Process.Start(System.Windows.Application.ResourceAssembly.Location);
                         Process.GetCurrentProcess().Kill();
+                        return true;
                     }
                 }
             }
@@ -96,9 +98,9 @@ namespace Umbar_2.classes
                 if (ПоказыватьСообщениеОшибки)
                     System.Windows.MessageBox.Show(code + " " + (int)code + "\n" + e.Message, "Ошибка", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
                 IsError = true;
-                DispatcherControls.ЗаписатьЛог(code + " " + (int)code + ", " + e.ToString(), TypeErrors.Error);
+                Logger.Write(Logger.TypeLogs.Updater, code + " " + (int)code + ", " + e.ToString());
             }
-            await Remote_Update_USB_Drive();
+            return await Remote_Update_USB_Drive();
         }
 
         static Task<bool> Remote_Update_USB_Drive()
@@ -131,7 +133,7 @@ namespace Umbar_2.classes
             catch (Exception e)
             {
                 IsError = true;
-                DispatcherControls.ЗаписатьЛог(e.ToString(), TypeErrors.Error);
+                Logger.Write(Logger.TypeLogs.Updater, e.ToString());
             }
             return Task.FromResult(false);
         }
@@ -140,16 +142,16 @@ namespace Umbar_2.classes
         ///     Выполняет асинхронную проверку обновленной версии
         /// </summary>
         /// <param name="ПоказыватьСообщениеОшибки">Выводить сообщение об ошибки</param>
-        public static async Task ПроверитьОбновления(bool ПоказыватьСообщениеОшибки)
+        public static async Task<bool> CheckUpdates(bool ПоказыватьСообщениеОшибки = false)
         {
-            if (Settings.MySettings.HostNSD == HostNSD.Option3)
+            if (MySettings.Settings.CircleType == CircleType.Opened)
             {
 
-                await Remote_Update_GitHub(ПоказыватьСообщениеОшибки);
+                return await Remote_Update_GitHub(ПоказыватьСообщениеОшибки);
             }
             else
             {
-                await Remote_Update_Local(ПоказыватьСообщениеОшибки);
+                return await Remote_Update_Local(ПоказыватьСообщениеОшибки);
             }
         }
 

@@ -1,4 +1,4 @@
-namespace Umbar_2.classes
+namespace Umbar_3.Classes
 {
     using System.Collections.Generic;
     using System.Linq;

@@ -1,0 +1,35 @@
+using System;
+using System.IO;
+
+namespace Umbar_3.Classes
+{
+    /// <summary>
+    /// Writes time-stamped entries, one file per kind, under the settings folder. It never throws,
+    /// since it is called from catch blocks.
+    /// </summary>
+    public static class Logger
+    {
+        public enum TypeLogs
+        {
+            Organizations,
+            Employees,
+            CreateRequest,
+            Updater
+        }
+
+        private static readonly object sync = new object();
+
+        public static void Write(TypeLogs type, string text)
+        {
+            try
+            {
+                string folder = string.IsNullOrEmpty(MySettings.RoamingFolder) ? Path.GetTempPath() : MySettings.RoamingFolder;
+                lock (sync)
+                {
+                    File.AppendAllText(Path.Combine(folder, $"log_{type}.txt"), $"[{DateTime.Now:dd.MM.yyyy HH:mm:ss}] {text}{Environment.NewLine}");
+                }
+            }
+            catch { }
+        }
+    }
+}
