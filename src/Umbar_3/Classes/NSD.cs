@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using System.Windows.Controls;
@@ -106,7 +107,9 @@ namespace Umbar_3.Classes
         /// </summary>
         public async Task<KeyValuePair<string, CreateRequestClass>?> CreateRequest(CreateRequestClass content)
         {
-            NSD_Catalog catalog;
+            NSD_Catalog catalog, own = null;
+            Organizations.OrganizationClass org = null;
+            if (content.Organization != null) ReadOrganization(content, out own, out org);
             switch (content.area)
             {
                 case AreaTypeRequest.OneC_BGU:
@@ -116,7 +119,7 @@ namespace Umbar_3.Classes
                     catalog = new NSD_Catalog { service = "service$121300441", catalog = "catalogs$121388898", route = "service$121387549" };
                     break;
                 case AreaTypeRequest.Other:
-                    catalog = content.Organization?.Catalog;
+                    catalog = own;
                     break;
                 case AreaTypeRequest.MRF28_IS:
                     catalog = new NSD_Catalog { service = "service$219073901", catalog = "catalogs$219083150", route = "service$219073923" };
@@ -128,7 +131,6 @@ namespace Umbar_3.Classes
                     catalog = new NSD_Catalog { service = "service$219073901", catalog = "catalogs$219083150", route = "service$219073922" };
                     break;
             }
-            Organizations.OrganizationClass org = content.Organization?.Key;
             Dictionary<string, string> created = await Send<Dictionary<string, string>>("create-m2m/serviceCall", () =>
             {
                 MultipartFormDataContent form = Form(content.Attachments, content.Description);
@@ -145,9 +147,19 @@ namespace Umbar_3.Classes
             return new KeyValuePair<string, CreateRequestClass>(number, content);
         }
 
+        /// <summary>
+        /// The page's organisation row, read apart so that a request without one loads no WPF type.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ReadOrganization(CreateRequestClass content, out NSD_Catalog catalog, out Organizations.OrganizationClass org)
+        {
+            catalog = content.Organization.Catalog;
+            org = content.Organization.Key;
+        }
+
         public async Task<List<MyRequest.Root>> GetMyRequest(ProgressBar pb)
         {
-            return await GetMyRequest((done, total) =>
+            return await ReadMyRequests((done, total) =>
             {
                 pb.Maximum = total;
                 pb.Value = done;
@@ -157,7 +169,7 @@ namespace Umbar_3.Classes
         /// <summary>
         /// The user's requests, each with its comments; progress gets (done, total).
         /// </summary>
-        internal async Task<List<MyRequest.Root>> GetMyRequest(Action<int, int> progress)
+        internal async Task<List<MyRequest.Root>> ReadMyRequests(Action<int, int> progress)
         {
             List<MyRequest.Root> requests = await Get<List<MyRequest.Root>>("portal/my-requests");
             if (requests == null) return null;
