@@ -32,7 +32,11 @@ public class OneCTests(StubFixture stubs)
     public async Task Bases_from_the_service_manager_make_one_organisation_per_name()
     {
         stubs.Reset();
-        Organizations.OrganizationsCollection = new() { new Organizations.OrganizationClass { ShortName = "МКУ Центр бухгалтерского учета", IsFavorite = true } };
+        Organizations.OrganizationsCollection = new()
+        {
+            new Organizations.OrganizationClass { ShortName = "МКУ Центр бухгалтерского учета", IsFavorite = true },
+            new Organizations.OrganizationClass { ShortName = "ГБУ Школа № 1", IsFavorite = false }
+        };
 
         Assert.True(await Organizations.GetAndWriteCollectionBasesOfOrganizationsFromCloud());
 
