@@ -23,10 +23,9 @@ namespace Umbar_3.Classes
         {
             try
             {
-                string folder = string.IsNullOrEmpty(MySettings.RoamingFolder) ? Path.GetTempPath() : MySettings.RoamingFolder;
                 lock (sync)
                 {
-                    File.AppendAllText(Path.Combine(folder, $"log_{type}.txt"), $"[{DateTime.Now:dd.MM.yyyy HH:mm:ss}] {text}{Environment.NewLine}");
+                    File.AppendAllText(Path.Combine(MySettings.RoamingFolder, $"log_{type}.txt"), $"[{DateTime.Now:dd.MM.yyyy HH:mm:ss}] {text}{Environment.NewLine}");
                 }
             }
             catch { }
