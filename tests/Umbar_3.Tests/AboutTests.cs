@@ -10,13 +10,13 @@ public class AboutTests(StubFixture stubs)
     public async Task Weather_brings_the_citys_values_and_null_without_a_key_or_service()
     {
         stubs.Reset();
-        var weather = await new Weather("stand-in-key-0001", 473247, "ru").GetWeather();
+        var weather = await new Weather("YOUR_OPENWEATHERMAP_API_KEY", 473247, "ru").GetWeather();
         Assert.Equal((-4.5, 3.2, "RU", "пасмурно"), (weather.main.temp, weather.wind.speed, weather.sys.country, weather.weather[0].description));
 
         Assert.Null(await new Weather("", 473247, "ru").GetWeather());
-        Assert.Null(await new Weather("YOUR_OPENWEATHERMAP_API_KEY", 473247, "ru").GetWeather());
+        Assert.Null(await new Weather("unknown-key", 473247, "ru").GetWeather());
         MySettings.Settings.LinkWeather = StubFixture.Dead + "/data/2.5/weather";
-        Assert.Null(await new Weather("stand-in-key-0001", 473247, "ru").GetWeather());
+        Assert.Null(await new Weather("YOUR_OPENWEATHERMAP_API_KEY", 473247, "ru").GetWeather());
     }
 
     [Fact]
