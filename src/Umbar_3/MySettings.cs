@@ -79,9 +79,7 @@ namespace Umbar_3
                 if (value != _WorkOn1CWithAccount)
                 {
                     _WorkOn1CWithAccount = value;
-                    // This event uses the name WorkOn1CWithAccount, not the property's own name,
-                    // so bindings to WorkOn1CWithCredentials get no notice.
-                    NotifyPropertyChanged("WorkOn1CWithAccount");
+                    NotifyPropertyChanged(nameof(WorkOn1CWithCredentials));
                 }
             }
         }

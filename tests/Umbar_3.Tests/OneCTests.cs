@@ -26,6 +26,17 @@ public class OneCTests(StubFixture stubs)
         Assert.Equal(("Бухгалтер", "Бухгалтерия", Employees.Sex.Муж, "звонить после 10"), (sidorov.Position, sidorov.Department, sidorov.Sex, sidorov.Comments));
         Assert.Null(Employees.EmployeesCollection[0].Comments);
         Assert.Contains("звонить после 10", File.ReadAllText(MySettings.RoamingFolder + "\\employees.json"));
+
+        // A refresh that breaks on a short row keeps the list and the file as they were.
+        var table = stubs.Server<OneCServer>().FindBase("/buh2012/zkgu/415");
+        string saved = File.ReadAllText(MySettings.RoamingFolder + "\\employees.json"), broken = Path.GetTempFileName();
+        File.WriteAllLines(broken, File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "data", "employees.tsv")).Take(2).Append("Короткая Строка\t00009\tБухгалтер/Бухгалтерия"));
+        table.Employees = broken;
+        try { Assert.False(await Employees.UpdateEmployees()); }
+        finally { table.Employees = "employees.tsv"; File.Delete(broken); }
+        Assert.Equal(3, Employees.EmployeesCollection.Count);
+        Assert.Equal("звонить после 10", Employees.EmployeesCollection[1].Comments);
+        Assert.Equal(saved, File.ReadAllText(MySettings.RoamingFolder + "\\employees.json"));
     }
 
     [Fact]

@@ -45,6 +45,16 @@ public class SettingsTests(StubFixture stubs)
     }
 
     [Fact]
+    public void Turning_on_work_with_credentials_notifies_under_the_propertys_name()
+    {
+        stubs.Reset();
+        var names = new List<string>();
+        MySettings.Settings.PropertyChanged += (s, e) => names.Add(e.PropertyName);
+        MySettings.Settings.WorkOn1CWithCredentials = true;
+        Assert.Equal(new[] { nameof(MySettingsClass.WorkOn1CWithCredentials) }, names);
+    }
+
+    [Fact]
     public void Cipher_gives_null_for_what_is_no_cipher_of_the_phrase()
     {
         string cipher = StringCipher.Encrypt("{\"a\":1}", "phrase");

@@ -44,9 +44,8 @@ namespace Umbar_3.Classes
                 {
                     string content = GetStringFromXML(xml);
 
-                    if (!string.IsNullOrEmpty(content))
+                    if (!string.IsNullOrEmpty(content) && FillCollection(content))
                     {
-                        FillCollection(content);
                         Logger.Write(Logger.TypeLogs.Employees, $"Информация по сотрудникам\nуспешно обновлена из базы GARTEREN\n" +
                             $"Количество полученных сотрудников: {EmployeesCollection.Count()}");
                         Console.WriteLine($"Информация по сотрудникам\nуспешно обновлена из базы GARTEREN\n" +
@@ -81,8 +80,9 @@ namespace Umbar_3.Classes
                 File.WriteAllText(MySettings.RoamingFolder + @"\" + JsonName, JsonConvert.SerializeObject(EmployeesCollection));
             }
         }
-        static void FillCollection(string content)
+        static bool FillCollection(string content)
         {
+            List<EmployeesClass> Previous = null;
             try
             {
                 List<EmployeesClass> List = null;
@@ -96,13 +96,14 @@ namespace Umbar_3.Classes
                     // be matched back onto the fresh rows.
                     List = EmployeesCollection.Where(x => !string.IsNullOrEmpty(x.Comments)).ToList();
                 }
+                Previous = EmployeesCollection.ToList();
                 EmployeesCollection.Clear();
                 foreach (var item in content.Split(new string[] { Environment.NewLine, "\n" }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     string[] splitted = item.Split(new char[] { '\t' });
                     // The header row, whose first cell is "Имя", and blank lines are skipped;
                     // every other line must have at least 14 tab-separated cells or indexing
-                    // throws and the catch below abandons the rest of the refresh.
+                    // throws and the catch below abandons the whole refresh.
                     if (!(splitted[0].Trim() == "Имя" || item.Trim() == ""))
                     {
                         string[] positionDepartment = null;
@@ -166,13 +167,17 @@ namespace Umbar_3.Classes
                         }
                     }
                 }
+                return true;
             }
             catch (Exception exc)
             {
-                // An exception here leaves the collection holding only the rows added before the
-                // failure, and UpdateEmployees still logs and saves it.
+                // An exception here puts back the rows held before the refresh, and
+                // UpdateEmployees reports a failure without saving.
                 Console.WriteLine(exc.ToString());
                 Logger.Write(Logger.TypeLogs.Employees, exc.ToString());
+                EmployeesCollection.Clear();
+                Previous?.ForEach(EmployeesCollection.Add);
+                return false;
             }
         }
 
