@@ -347,7 +347,8 @@ namespace Umbar_3.Pages
                         return;
                     }
                     // With no organization ticked, the user can send one request without an
-                    // organization. It uses the four combo box selections directly as its catalog.
+                    // organization. It uses the four combo box selections directly as its catalog,
+                    // and all four must be chosen.
                     if (selected_organizations == null || selected_organizations.Count() == 0)
                     {
                         if (DispatcherControls.ShowMyDialog($"Ни одна организация не была отмечена для создания запроса.\nПродолжить без указания организации?", MyDialogWindow.TypeMyDialog.YESNO) == MyDialogWindow.TypeAnswerMyDialog.NO) return;
@@ -355,6 +356,13 @@ namespace Umbar_3.Pages
                         var route = ComponentNSDComboBox.SelectedItem as KeyValuePair<string, string>?;
                         var catalog = RouteNSDComboBox.SelectedItem as KeyValuePair<string, string>?;
                         var component = CatalogNSDComboBox.SelectedItem as KeyValuePair<string, string>?;
+                        if (service == null || route == null || catalog == null || component == null)
+                        {
+                            NotifyTextBlock.Text = "Выберите все сервисы.\nНекоторые списки не заполнены.";
+                            await Task.Delay(3500);
+                            NotifyTextBlock.Text = "";
+                            return;
+                        }
                         selected_organizations = new();
                         selected_organizations.Add(new()
                         {
@@ -382,9 +390,9 @@ namespace Umbar_3.Pages
                 area = AreaTypeRequest.MRF28_IS;
             }
 
-            // The emptiness check runs on the text as typed, and the trim runs after it.
+            // A description of only spaces counts as empty; the trim runs after the check.
             string description = DescriptionTextBox.Text;
-            if (string.IsNullOrEmpty(description))
+            if (string.IsNullOrWhiteSpace(description))
             {
                 NotifyTextBlock.Text = "Необходимо заполнить описание!";
                 await Task.Delay(3500);
@@ -702,19 +710,19 @@ namespace Umbar_3.Pages
                         }
                         break;
                     case "Route":
-                        if (combobox.ItemsSource == null)
+                        if (combobox.ItemsSource == null && selecteditem_service != null)
                         {
                             NSD nsd = new();
                             if (await nsd.Authorization() == true)
                             {
-                                // Reading Value on these nullable pairs needs the earlier lists in
-                                // the chain to have a selection.
+                                // A list loads only once the earlier lists in the chain have a
+                                // selection; before that it opens empty.
                                 combobox.ItemsSource = await nsd.GetCatalogsComponent(tag, selecteditem_service.Value.Key);
                             }
                         }
                         break;
                     case "Catalog":
-                        if (combobox.ItemsSource == null)
+                        if (combobox.ItemsSource == null && selecteditem_service != null && selecteditem_route != null)
                         {
                             NSD nsd = new();
                             if (await nsd.Authorization() == true)
@@ -724,7 +732,7 @@ namespace Umbar_3.Pages
                         }
                         break;
                     case "Component":
-                        if (combobox.ItemsSource == null)
+                        if (combobox.ItemsSource == null && selecteditem_service != null && selecteditem_route != null && selecteditem_catalog != null)
                         {
                             NSD nsd = new();
                             if (await nsd.Authorization() == true)

@@ -118,8 +118,16 @@ namespace Umbar_3.Pages
                 if (!string.IsNullOrEmpty(path))
                 {
                     // The downloaded file opens with the shell's default program for its
-                    // extension.
-                    Process.Start(path);
+                    // extension. A failure is logged and shown instead of being thrown.
+                    try
+                    {
+                        Process.Start(path);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Write(Logger.TypeLogs.CreateRequest, ex.ToString());
+                        DispatcherControls.ShowMyDialog("Ошибка\n" + ex.Message);
+                    }
                 }
             }
 
