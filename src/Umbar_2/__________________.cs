@@ -19,7 +19,7 @@ namespace Umbar_2
         public static void СохранитьНастройкиВФайл()
         {
             var serializedParent = JsonConvert.SerializeObject(Настройки);
-            File.WriteAllText(path, serializedParent);
+            File.WriteAllBytes(path, Settings.Protect(serializedParent));
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace Umbar_2
             // the first run.
             if (File.Exists(path))
             {
-                String JSONtxt = File.ReadAllText(path);
+                String JSONtxt = Settings.Unprotect(File.ReadAllBytes(path));
                 if (JSONtxt != null && JSONtxt.Length > 0)
                 {
                     // Whole replacement: if the file holds the JSON literal null, Настройки

@@ -2,6 +2,8 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using Umbar_2.classes;
 
 namespace Umbar_2
@@ -51,7 +53,7 @@ namespace Umbar_2
             // Overwrites the whole file each time; Save must run after every change that should
             // survive a restart.
             string stringJson = JsonConvert.SerializeObject(Settings.MySettings);
-            File.WriteAllText(path, stringJson);
+            File.WriteAllBytes(path, Protect(stringJson));
         }
         public static void Load()
         {
@@ -59,12 +61,23 @@ namespace Umbar_2
             // throws from DeserializeObject.
             if (File.Exists(path))
             {
-                string temp = File.ReadAllText(path);
+                string temp = Unprotect(File.ReadAllBytes(path));
                 // The result replaces MySettings outright, so references taken to the old object
                 // before Load no longer see current values.
                 if (temp != null && temp.Length > 0)
                     Settings.MySettings = JsonConvert.DeserializeObject<SettingsClass>(temp);
             }
+        }
+
+        /// <summary>
+        /// The file holds the service login, password and token, so it is encrypted for the
+        /// current Windows user; a file written before that is read as the plain JSON it holds.
+        /// </summary>
+        internal static byte[] Protect(string json) => ProtectedData.Protect(Encoding.UTF8.GetBytes(json), null, DataProtectionScope.CurrentUser);
+        internal static string Unprotect(byte[] file)
+        {
+            try { return Encoding.UTF8.GetString(ProtectedData.Unprotect(file, null, DataProtectionScope.CurrentUser)); }
+            catch (CryptographicException) { return Encoding.UTF8.GetString(file); }
         }
     }
     #endregion
