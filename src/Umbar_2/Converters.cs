@@ -6,8 +6,7 @@ using System.Globalization;
 namespace Umbar_2
 {
     /// <summary>
-    /// Throws when value is not a bool; ConvertBack returns the value unchanged rather than
-    /// inverting it.
+    /// Throws when value is not a bool; ConvertBack inverts the value back as well.
     /// </summary>
     [ValueConversion(typeof(bool), typeof(bool))]
     public class InvertBool : IValueConverter
@@ -19,7 +18,7 @@ namespace Umbar_2
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return value;
+            return !(Boolean)value;
         }
     }
 

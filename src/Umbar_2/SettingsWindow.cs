@@ -322,17 +322,16 @@ namespace Umbar_2 {
 
 		/// <summary>
 		/// While islock is true, the bottom Save/Close panel is disabled and a Closing handler sets
-		/// Cancel to the lock state.
+		/// Cancel to the lock state; each call replaces the handler of the call before.
 		/// </summary>
 		private void ЗапретитьЗакрытия(bool islock) {
 			ControlBottomPanel.IsEnabled = !islock;
-			Closing -= (q, e) => {
-				e.Cancel = !islock;
-			};
-			Closing += (q, e) => {
+			Closing -= ClosingLock;
+			Closing += ClosingLock = (q, e) => {
 				e.Cancel = islock;
 			};
 		}
+		private CancelEventHandler ClosingLock;
 
 		private void СохранитьBtn_Click(object sender, RoutedEventArgs e) {
 			Save();
@@ -452,6 +451,9 @@ namespace Umbar_2 {
 			if (MessageBox.Show("Подтвердите действие.", "Вопрос", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes) {
 				Organizations.Организации.Clear();
 				Organizations.ЗаписатьВФайл();
+				КоличествоОрганизацийlbl.Content = Organizations.Организации.Count();
+				Организацияtb.ItemsSource = null;
+				Организацияtb.ItemsSource = Organizations.Организации;
 			}
 		}
 	}

@@ -135,14 +135,21 @@ namespace Umbar_2
         }
 
         /// <summary>
-        /// Settings are written on every close; if writing throws, Cancel remains true and the
-        /// window stays open.
+        /// Settings are written on every close; if writing throws, the error is shown, Cancel
+        /// remains true and the window stays open.
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             e.Cancel = true;
-            СохранитьНастройки();
-            e.Cancel = false;
+            try
+            {
+                СохранитьНастройки();
+                e.Cancel = false;
+            }
+            catch (Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message, "Ошибка", System.Windows.MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void ВыделитьВсеКЛbtn_Click(object sender, RoutedEventArgs e)
@@ -218,20 +225,17 @@ namespace Umbar_2
         }
 
         /// <summary>
-        /// Each call adds a new handler; the removal uses a fresh lambda and so detaches nothing,
-        /// meaning the handlers pile up and the last one added decides Cancel.
+        /// Each call replaces the handler of the call before, which decides Cancel.
         /// </summary>
         void ЗапретитьЗакрытия(bool islock)
         {
-            this.Closing -= (q, e) =>
-            {
-                e.Cancel = !islock;
-            };
-            this.Closing += (q, e) =>
+            this.Closing -= ClosingLock;
+            this.Closing += ClosingLock = (q, e) =>
             {
                 e.Cancel = islock;
             };
         }
+        CancelEventHandler ClosingLock;
 
         private async void НачатьСборbtn_Click(object sender, RoutedEventArgs e)
         {

@@ -67,6 +67,7 @@ namespace Umbar_2
         private Stopwatch stopWatch = new Stopwatch();
         private List<string> AttachmentsFiles = new List<string>();
         private bool IsExceedsSizeAttachments = false;
+        private readonly CancelEventHandler BlockClosing = (q, ev) => { ev.Cancel = true; };
 
         public enum TypeAreaCreateHandlingEnum
         {
@@ -237,7 +238,7 @@ namespace Umbar_2
                 StatusExecutingTaskLabel.DataContext = StatusExecutingTaskClass.Instance;
 
                 // блокируем закрытие формы, т.к идет процесс создания
-                Closing += (object q, CancelEventArgs ev) => { ev.Cancel = true; };
+                Closing += BlockClosing;
 
                 // The whole window is disabled while the request is sent, so no field can change
                 // and the button cannot start a second run before the awaited calls return.
@@ -406,8 +407,7 @@ namespace Umbar_2
                     var _count = ReadyCreatedRequest.Split('\n').Where(x => !string.IsNullOrEmpty(x)).Count();
                     if (!string.IsNullOrEmpty(ReadyCreatedRequest) && _count == _needtocreatecount)
                     {
-                        Closing -= (object q, CancelEventArgs ev) => { ev.Cancel = true; };
-                        Closing += (object q, CancelEventArgs ev) => { ev.Cancel = false; }; // снимаем блокировку закрытия формы
+                        Closing -= BlockClosing; // снимаем блокировку закрытия формы
 
                         Close(); // Закрываем форму только при успешном создании обращений
 
@@ -433,8 +433,7 @@ namespace Umbar_2
                 this.IsEnabled = true;
                 pb.IsIndeterminate = false;
 
-                Closing -= (object q, CancelEventArgs ev) => { ev.Cancel = true; };
-                Closing += (object q, CancelEventArgs ev) => { ev.Cancel = false; }; // снимаем блокировку закрытия формы
+                Closing -= BlockClosing; // снимаем блокировку закрытия формы
             }
         }
 
@@ -497,6 +496,7 @@ namespace Umbar_2
                 // The grid is rebuilt from scratch every time, so the "<Без вложений>" placeholder
                 // and rows from earlier calls are removed first.
                 ListOfAddedAttachmentsGrid.Children.Clear();
+                ListOfAddedAttachmentsGrid.RowDefinitions.Clear();
                 var _grid = ListOfAddedAttachmentsGrid;
 
                 foreach (var v in AttachmentsFiles)
@@ -510,8 +510,10 @@ namespace Umbar_2
                         var _cancel_button = new Button { Content = Application.Current.FindResource("Canvas_Cancel_20"), BorderThickness = new Thickness(0) };
                         // Removing an attachment takes it out of the list but leaves its row,
                         // marked as deleted and disabled, so the rows of the other files do not
-                        // move.
+                        // move. The total and the over-limit flag are then counted again.
                         _cancel_button.Click += (qe, ee) => { AttachmentsFiles.Remove(v); _file_button.Content = "[Удален]"; _file_button.IsEnabled = false; ((Button)qe).Visibility = Visibility.Hidden; };
+                        _cancel_button.Click += (qe, ee) => { sum_size = AttachmentsFiles.Sum(x => new FileInfo(x).Length); IsExceedsSizeAttachments = sum_size > MaxAllowedAttachments;
+                            if (!IsExceedsSizeAttachments) WarningAttachmentsInformationLabel.Visibility = Visibility.Collapsed; };
 
                         _grid.Children.Add(_image);
                         _grid.Children.Add(_file_button);
@@ -533,6 +535,8 @@ namespace Umbar_2
                 }
 
                 sum_size = AttachmentsFiles.Select(x => x).Sum(x => new FileInfo(x).Length); // Подсчет размера всех вложений
+                // A pasted image comes here without the check in ДобавитьВложениеbtn_Click.
+                IsExceedsSizeAttachments = sum_size > MaxAllowedAttachments;
 
                 if (AttachmentsFiles != null)
                     InfoAboutAddedAttachmentsTextBlock.Text = $"Вложений ({AttachmentsFiles.Count().ToString()}) {Math.Round(sum_size / (double)Multiplier, Bit).ToString()} мб.";

@@ -138,6 +138,8 @@ namespace Umbar_2
                             }
                             else
                             {
+                                // Nothing was changed, so the box goes back to its state before the click.
+                                aTemp.IsChecked = !aTemp.IsChecked;
                                 (gridTemp.FindName("statuslabel") as Label).Content = "Ошибка!";
                             }
 
@@ -172,6 +174,7 @@ namespace Umbar_2
                             }
                             else
                             {
+                                aTemp.IsChecked = !aTemp.IsChecked;
                                 (gridTemp.FindName("statuslabel") as Label).Content = "Ошибка!";
                             }
 
@@ -198,8 +201,8 @@ namespace Umbar_2
         }
 
         /// <summary>
-        /// Reads both modes in turn. A database with no link or a failed login is skipped without
-        /// marking an error; only a failed status read does.
+        /// Reads both modes in turn. A database with no link is skipped; a failed login or a failed
+        /// status read marks an error.
         /// </summary>
         private async void UpdateStateAboutWriteMode_Click(object sender, RoutedEventArgs e)
         {
@@ -231,6 +234,8 @@ namespace Umbar_2
 
                     await oneC.Logout();
                 }
+                else
+                    iserror = true;
             }
 
             if (!string.IsNullOrEmpty(dc.link_zkgu))
@@ -251,6 +256,8 @@ namespace Umbar_2
 
                     await oneC.Logout();
                 }
+                else
+                    iserror = true;
             }
 
             (gridTemp.FindName("pb") as ProgressBar).Visibility = Visibility.Hidden;

@@ -472,23 +472,19 @@ namespace Umbar_2
         private void ЗапретитьЗакрытия(bool islock)
         {
             ControlBottomPanel.IsEnabled = !islock;
-            // A new lambda instance is built on every call, so this removal is matched against
-            // that new instance and not against any handler added earlier. The handler added below
-            // captures the current islock value.
-            Closing -= (q, e) =>
-            {
-                e.Cancel = !islock;
-                return;
-            };
+            // The handler of the call before is removed. The handler added below captures the
+            // current islock value.
+            Closing -= ClosingLock;
             // A cancelling handler is attached while a lengthy operation runs, so the window
             // ignores close requests until it finishes. The bottom Save and Close buttons are also
             // disabled while islock is true.
-            Closing += (q, e) =>
+            Closing += ClosingLock = (q, e) =>
             {
                 e.Cancel = islock;
                 return;
             };
         }
+        private CancelEventHandler ClosingLock;
 
         private void ДобавитьПодпись_Click(object sender, RoutedEventArgs e)
         {
