@@ -191,7 +191,7 @@ namespace Umbar_2
             {
                 checkingField += "- Сертификат не выбран (Настройки);\n";
             }
-            if (string.IsNullOrEmpty(Описаниеtb.Text))
+            if (string.IsNullOrWhiteSpace(Описаниеtb.Text))
             {
                 checkingField += "- Поле \"Описание\" не заполнено;\n";
             }
