@@ -56,7 +56,7 @@ namespace Umbar_2
         /// </summary>
         private const long MaxAllowedAttachment = 15360000L; // 15*1024*1024
         private const long MaxAllowedAttachments = 51200000L; // 50*1024*1024
-        private const int Bit = 2;
+        private const int DecimalPlaces = 2;
         private long sum_size;
 
         /// <summary>
@@ -127,18 +127,18 @@ namespace Umbar_2
 
             // ComboBox Signatures
             var posibleSignatures = Settings.MySettings.ПодписиКЗаявке;
-            var PосSignatures = new List<string>();
-            PосSignatures.Add("<Без подписи>");
-            PосSignatures.AddRange(posibleSignatures);
+            var signatures = new List<string>();
+            signatures.Add("<Без подписи>");
+            signatures.AddRange(posibleSignatures);
 
-            SignaturesComboBox.ItemsSource = PосSignatures;
+            SignaturesComboBox.ItemsSource = signatures;
 
             // User-level staff get the first real signature selected in advance, skipping the
             // "<Без подписи>" entry at index 0. FirstOrDefault leaves nothing selected when the
             // settings hold no signatures.
             if (Settings.MySettings.typeaccess == TypeAccess.User)
             {
-                var val = PосSignatures.Skip(1).FirstOrDefault();
+                var val = signatures.Skip(1).FirstOrDefault();
                 SignaturesComboBox.SelectedItem = val; // выбираем первое значение, если выбрана данная группа пользователей (TypeAccess.User)
             }
             // -
@@ -151,8 +151,8 @@ namespace Umbar_2
                     RadioButton_handrouting.IsEnabled = false;
                     RadioButton_handrouting.Visibility = Visibility.Collapsed;
 
-                    RaddioButton_fentador.IsEnabled = true;
-                    RaddioButton_fentador.Visibility = Visibility.Visible;
+                    RaddioButton_differently.IsEnabled = true;
+                    RaddioButton_differently.Visibility = Visibility.Visible;
 
                     IsEscalationCheckBox.IsChecked = false;
                     IsEscalationCheckBox.IsEnabled = false;
@@ -163,8 +163,8 @@ namespace Umbar_2
                     RadioButton_handrouting.IsEnabled = true;
                     RadioButton_handrouting.Visibility = Visibility.Visible;
 
-                    RaddioButton_fentador.IsEnabled = false;
-                    RaddioButton_fentador.Visibility = Visibility.Collapsed;
+                    RaddioButton_differently.IsEnabled = false;
+                    RaddioButton_differently.Visibility = Visibility.Collapsed;
 
                     GroupsGrid.Visibility = Visibility.Collapsed;
                     break;
@@ -466,14 +466,14 @@ namespace Umbar_2
                     // +x - добавить x мб. к "sum_size" чтобы дождаться разрыва ограничения (>=) Например +27
                     // -1 - вычесть 1 мб. чтобы выйти из ограничения и разрешить пользователю добавить запрос в NSD
 
-                    double _sum_size = Math.Round(sum_size / (double)Multiplier, Bit); // 75 мб.
+                    double _sum_size = Math.Round(sum_size / (double)Multiplier, DecimalPlaces); // 75 мб.
                     // Sizes are shown in decimal megabytes, using Multiplier = 1,000,000 and
-                    // rounding to Bit = 2 decimal places. For example, the 51,200,000-byte limit
+                    // rounding to DecimalPlaces = 2. For example, the 51,200,000-byte limit
                     // is shown as 51.2.
-                    double AllowedSize = Math.Round(MaxAllowedAttachments / (double)Multiplier, Bit); // 51.20000мб.
+                    double AllowedSize = Math.Round(MaxAllowedAttachments / (double)Multiplier, DecimalPlaces); // 51.20000мб.
                     // For example, 75,000,000 bytes of attachments gives 75 shown as the total and
                     // 23.8 shown as the excess over the 51.2 limit.
-                    double DivergenceSize = Math.Round((sum_size - MaxAllowedAttachments) / (double)Multiplier, Bit); // 23.800000мб.
+                    double DivergenceSize = Math.Round((sum_size - MaxAllowedAttachments) / (double)Multiplier, DecimalPlaces); // 23.800000мб.
 
                     WarningAttachmentsInformationLabel.Text = $"Вложения превышают допустимый размер на {DivergenceSize} мб., на данный момент размер вложений составляет {_sum_size} мб. из допустимых {AllowedSize} мб.";
                     WarningAttachmentsInformationLabel.Visibility = Visibility.Visible;
@@ -503,7 +503,7 @@ namespace Umbar_2
                 {
                     {
                         var _image = new ContentPresenter { Content = Application.Current.FindResource("Canvas_Attachments") };
-                        var _file_button = new Button { Content = $"{Path.GetFileName(v)}, {Math.Round(new FileInfo(v).Length / (double)Multiplier, Bit)} мб.", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(5, 0, 0, 0), BorderThickness = new Thickness(0, 0, 0, 0) };
+                        var _file_button = new Button { Content = $"{Path.GetFileName(v)}, {Math.Round(new FileInfo(v).Length / (double)Multiplier, DecimalPlaces)} мб.", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(5, 0, 0, 0), BorderThickness = new Thickness(0, 0, 0, 0) };
                         // The captured path opens the file with the program the system has set for
                         // that file type.
                         _file_button.Click += (q, e) => { Process.Start(v); };
@@ -539,7 +539,7 @@ namespace Umbar_2
                 IsExceedsSizeAttachments = sum_size > MaxAllowedAttachments;
 
                 if (AttachmentsFiles != null)
-                    InfoAboutAddedAttachmentsTextBlock.Text = $"Вложений ({AttachmentsFiles.Count().ToString()}) {Math.Round(sum_size / (double)Multiplier, Bit).ToString()} мб.";
+                    InfoAboutAddedAttachmentsTextBlock.Text = $"Вложений ({AttachmentsFiles.Count().ToString()}) {Math.Round(sum_size / (double)Multiplier, DecimalPlaces).ToString()} мб.";
             }
             else
             {
