@@ -63,7 +63,7 @@ namespace Umbar_2
             public string Name { get; set; }
         }
 
-        public СтатистикаКласс t = new СтатистикаКласс();
+        public СтатистикаКласс Статистика = new СтатистикаКласс();
         /// <summary>
         /// Stored next to the executable, so that folder must be writable or saving on close fails.
         /// </summary>
@@ -84,18 +84,18 @@ namespace Umbar_2
                 string js = File.ReadAllText(path_json);
                 if (js != null && !string.IsNullOrEmpty(js))
                 {
-                    // An empty or "null" file leaves the defaults in t rather than replacing it
+                    // An empty or "null" file leaves the defaults in Статистика rather than replacing it
                     // with null.
                     var js_n = JsonConvert.DeserializeObject<СтатистикаКласс>(js);
                     if (js_n != null)
-                        t = js_n;
+                        Статистика = js_n;
                 }
             }
 
             // The lists are bound directly, not as observable collections, so every change below
             // needs Items.Refresh to reach the view.
-            КонтактныеЛицаlb.ItemsSource = t.КонтактныеЛицаList;
-            ГруппыПоддержкиlv.ItemsSource = t.ГПList;
+            КонтактныеЛицаlb.ItemsSource = Статистика.КонтактныеЛицаList;
+            ГруппыПоддержкиlv.ItemsSource = Статистика.ГПList;
 
             ТипВыводаГрафикаComboBox.ItemsSource = Enum.GetValues(typeof(ТипВыводаГрафика));
             КлючВыводаComboBox.ItemsSource = Enum.GetValues(typeof(КлючВывода));
@@ -103,7 +103,7 @@ namespace Umbar_2
 
         void СохранитьНастройки()
         {
-            string js = JsonConvert.SerializeObject(t);
+            string js = JsonConvert.SerializeObject(Статистика);
             File.WriteAllText(path_json, js);
         }
 
@@ -113,7 +113,7 @@ namespace Umbar_2
             {
                 // Names are stored upper-cased and trimmed; duplicates are not checked and are
                 // added again.
-                t.КонтактныеЛицаList.Add(new ListViewКласс { Name = КонтактноеЛицоtb.Text.ToUpper().Trim(), IsChecked = true });
+                Статистика.КонтактныеЛицаList.Add(new ListViewКласс { Name = КонтактноеЛицоtb.Text.ToUpper().Trim(), IsChecked = true });
                 КонтактныеЛицаlb.Items.Refresh();
                 КонтактноеЛицоtb.Text = null;
             }
@@ -121,14 +121,14 @@ namespace Umbar_2
 
         private void УдалитьКонтактноеЛицоbtn_Click(object sender, RoutedEventArgs e)
         {
-            // The selection is copied before removing, because removing from t.КонтактныеЛицаList
+            // The selection is copied before removing, because removing from Статистика.КонтактныеЛицаList
             // while enumerating the live selection would change it mid-loop.
             var list = КонтактныеЛицаlb.SelectedItems.Cast<ListViewКласс>();
             if (list != null && list.Count() > 0)
             {
                 foreach (var l in list)
                 {
-                    t.КонтактныеЛицаList.Remove(l);
+                    Статистика.КонтактныеЛицаList.Remove(l);
                 }
             }
             КонтактныеЛицаlb.Items.Refresh();
@@ -154,9 +154,9 @@ namespace Umbar_2
 
         private void ВыделитьВсеКЛbtn_Click(object sender, RoutedEventArgs e)
         {
-            if (t.КонтактныеЛицаList != null)
+            if (Статистика.КонтактныеЛицаList != null)
             {
-                foreach (var l in t.КонтактныеЛицаList)
+                foreach (var l in Статистика.КонтактныеЛицаList)
                 {
                     l.IsChecked = true;
                 }
@@ -166,9 +166,9 @@ namespace Umbar_2
 
         private void СнятьВсеКЛbtn_Click(object sender, RoutedEventArgs e)
         {
-            if (t.КонтактныеЛицаList != null)
+            if (Статистика.КонтактныеЛицаList != null)
             {
-                foreach (var l in t.КонтактныеЛицаList)
+                foreach (var l in Статистика.КонтактныеЛицаList)
                 {
                     l.IsChecked = false;
                 }
@@ -181,7 +181,7 @@ namespace Umbar_2
             if (!string.IsNullOrEmpty(ГПtb.Text))
             {
                 // Unlike contact names, group names keep their case and spaces.
-                t.ГПList.Add(new ListViewКласс { Name = ГПtb.Text, IsChecked = true });
+                Статистика.ГПList.Add(new ListViewКласс { Name = ГПtb.Text, IsChecked = true });
                 ГруппыПоддержкиlv.Items.Refresh();
                 ГПtb.Text = null;
             }
@@ -194,7 +194,7 @@ namespace Umbar_2
             {
                 foreach (var l in list)
                 {
-                    t.ГПList.Remove(l);
+                    Статистика.ГПList.Remove(l);
                 }
             }
             ГруппыПоддержкиlv.Items.Refresh();
@@ -202,9 +202,9 @@ namespace Umbar_2
 
         private void ВыделитьВсеГПbtn_Click(object sender, RoutedEventArgs e)
         {
-            if (t.ГПList != null)
+            if (Статистика.ГПList != null)
             {
-                foreach (var l in t.ГПList)
+                foreach (var l in Статистика.ГПList)
                 {
                     l.IsChecked = true;
                 }
@@ -214,9 +214,9 @@ namespace Umbar_2
 
         private void СнятьВсеГПbtn_Click(object sender, RoutedEventArgs e)
         {
-            if (t.ГПList != null)
+            if (Статистика.ГПList != null)
             {
-                foreach (var l in t.ГПList)
+                foreach (var l in Статистика.ГПList)
                 {
                     l.IsChecked = false;
                 }
@@ -245,13 +245,13 @@ namespace Umbar_2
                 ЗапретитьЗакрытия(true);
                 this.IsEnabled = false;
 
-                t.Дата_с = this.ДатаС.SelectedDate;
+                Статистика.Дата_с = this.ДатаС.SelectedDate;
                 // The end date is moved to 23:59:59 so tickets from the whole last day fall inside
                 // the range.
                 if (this.ДатаДо.SelectedDate.HasValue)
-                    t.Дата_до = this.ДатаДо.SelectedDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    Статистика.Дата_до = this.ДатаДо.SelectedDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
                 else
-                    t.Дата_до = null;
+                    Статистика.Дата_до = null;
 
                 // All missing inputs are collected into one message instead of stopping at the
                 // first.
@@ -264,20 +264,20 @@ namespace Umbar_2
                 // Any other type, including none chosen, is checked against the contact list.
                 if (this.ТипПоискаComboBox.SelectedItem != null && (ТипПоиска)this.ТипПоискаComboBox.SelectedItem == ТипПоиска.ПоГруппамПоддержки)
                 {
-                    if (t.ГПList == null || t.ГПList.Count() == 0) error += "Список назначенных групп поддержки - пуст\n";
+                    if (Статистика.ГПList == null || Статистика.ГПList.Count() == 0) error += "Список назначенных групп поддержки - пуст\n";
 
-                    if (t.ГПList != null && t.ГПList.Count() > 0)
+                    if (Статистика.ГПList != null && Статистика.ГПList.Count() > 0)
                     {
-                        if (t.ГПList.Where(x => x.IsChecked).Count() == 0) error += "Список назначенных групп поддержки - нет отмеченных\n";
+                        if (Статистика.ГПList.Where(x => x.IsChecked).Count() == 0) error += "Список назначенных групп поддержки - нет отмеченных\n";
                     }
                 }
                 else
                 {
-                    if (t.КонтактныеЛицаList == null || t.КонтактныеЛицаList.Count() == 0) error += "Список контактных лиц - пуст\n";
+                    if (Статистика.КонтактныеЛицаList == null || Статистика.КонтактныеЛицаList.Count() == 0) error += "Список контактных лиц - пуст\n";
 
-                    if (t.КонтактныеЛицаList != null && t.КонтактныеЛицаList.Count() > 0)
+                    if (Статистика.КонтактныеЛицаList != null && Статистика.КонтактныеЛицаList.Count() > 0)
                     {
-                        if (t.КонтактныеЛицаList.Where(x => x.IsChecked).Count() == 0) error += "Список контактных лиц - нет отмеченных\n";
+                        if (Статистика.КонтактныеЛицаList.Where(x => x.IsChecked).Count() == 0) error += "Список контактных лиц - нет отмеченных\n";
                     }
                 }
 
@@ -312,14 +312,13 @@ namespace Umbar_2
         public void ExportCsv<T>(List<T> genericList, string fileName)
         {
             var sb = new StringBuilder();
-            var fileNameTemp = fileName;
             var headers = string.Empty;
             var properties = typeof(T).GetProperties();
-            if (!File.Exists(fileNameTemp))
+            if (!File.Exists(fileName))
             {
                 // Created empty first so the header goes in with a UTF-8 byte mark before any
                 // rows.
-                File.Create(fileNameTemp).Close();
+                File.Create(fileName).Close();
                 foreach(var c in typeof(T).GetProperties())
                 {
                     headers += c.Name + "; ";
@@ -328,7 +327,7 @@ namespace Umbar_2
                 // Substring throws.
                 headers = headers.Substring(0, headers.Length - 2);
                 sb.AppendLine(headers);
-                StreamWriter sw1 = new System.IO.StreamWriter(fileNameTemp, true, new UTF8Encoding(true));
+                StreamWriter sw1 = new System.IO.StreamWriter(fileName, true, new UTF8Encoding(true));
                 sw1.Write(sb.ToString());
                 sw1.Close();
             }
@@ -346,7 +345,7 @@ namespace Umbar_2
                 sb.AppendLine(line);
                 // One writer per row, opened in append mode; the encoding's byte mark is only
                 // emitted at the start of an empty file.
-                StreamWriter sw2 = new System.IO.StreamWriter(fileNameTemp, true, new UTF8Encoding(true));
+                StreamWriter sw2 = new System.IO.StreamWriter(fileName, true, new UTF8Encoding(true));
                 sw2.Write(sb.ToString());
                 sw2.Close();
 
