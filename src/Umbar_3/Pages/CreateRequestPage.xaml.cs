@@ -254,7 +254,6 @@ namespace Umbar_3.Pages
                     if (AttachmentsCollection.Where(x => x.path == item).Count() == 0)
                     {
                         string name = Path.GetFileName(item);
-                        string path = item;
                         FileInfo fileInfo = new(item);
                         // Zero-byte files are never added.
                         if (fileInfo.Length != 0)
@@ -262,7 +261,7 @@ namespace Umbar_3.Pages
                             // Size is shown in units of 1000 bytes, rounded to two places. For
                             // example, 1536 bytes gives 1.54.
                             double size = Math.Round(fileInfo.Length / 1000.0, 2);
-                            AttachmentsCollection.Add(new() { name = name, path = path, size = size });
+                            AttachmentsCollection.Add(new() { name = name, path = item, size = size });
                         }
                     }
                 }

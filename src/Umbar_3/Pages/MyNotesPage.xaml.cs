@@ -169,7 +169,7 @@ namespace Umbar_3.Pages
 
         private void RemoveNoteButton_Click(object sender, RoutedEventArgs e)
         {
-            MyDialogWindow.TypeAnswerMyDialog answer = (MyDialogWindow.TypeAnswerMyDialog)DispatcherControls.ShowMyDialog("Удалить записку?", Umbar_3.Windows.MyDialogWindow.TypeMyDialog.YESNO);
+            MyDialogWindow.TypeAnswerMyDialog answer = DispatcherControls.ShowMyDialog("Удалить записку?", Umbar_3.Windows.MyDialogWindow.TypeMyDialog.YESNO);
             if (answer == Umbar_3.Windows.MyDialogWindow.TypeAnswerMyDialog.YES)
             {
                 FrameworkElement fe = (FrameworkElement)sender;

@@ -313,18 +313,17 @@ namespace Umbar_3.Pages
                     if(collect.Where(x => x.path == item).Count() == 0)
                     {
                         string name = System.IO.Path.GetFileName(item);
-                        string path = item;
                         System.IO.FileInfo fileInf = new System.IO.FileInfo(item);
                         // Zero-length files are never added.
                         if(fileInf.Length != 0)
                         {
                             // Size in kilobytes of 1000 bytes, rounded to two places: 2560 bytes
                             // gives 2.56.
-                            double dsize = Math.Round((double)fileInf.Length / 1000.0, 2);
+                            double dsize = Math.Round(fileInf.Length / 1000.0, 2);
                             collect.Add(new AttachmentsClass
                             {
                                 name = name,
-                                path = path,
+                                path = item,
                                 size = dsize
                             });
                         }

@@ -133,9 +133,9 @@ namespace Umbar_3.Pages
                 get { return _Organization; }
                 set
                 {
-                    // The casts to object force a reference comparison: replacing the organisation
-                    // with an equal but distinct instance still notifies the view.
-                    if ((object)value != (object)_Organization)
+                    // A reference comparison: replacing the organisation with an equal but distinct
+                    // instance still notifies the view.
+                    if (value != _Organization)
                     {
                         _Organization = value;
                         NotifyPropertyChanged("Organization");
