@@ -82,10 +82,10 @@ namespace Umbar_3.Classes
         }
         static bool FillCollection(string content)
         {
-            List<EmployeesClass> Previous = null;
+            List<EmployeesClass> previous = null;
             try
             {
-                List<EmployeesClass> List = null;
+                List<EmployeesClass> withComments = null;
                 if (EmployeesCollection == null)
                 {
                     EmployeesCollection = new ObservableCollection<EmployeesClass>();
@@ -94,9 +94,9 @@ namespace Umbar_3.Classes
                 {
                     // Entries carrying user notes are copied out before Clear so their notes can
                     // be matched back onto the fresh rows.
-                    List = EmployeesCollection.Where(x => !string.IsNullOrEmpty(x.Comments)).ToList();
+                    withComments = EmployeesCollection.Where(x => !string.IsNullOrEmpty(x.Comments)).ToList();
                 }
-                Previous = EmployeesCollection.ToList();
+                previous = EmployeesCollection.ToList();
                 EmployeesCollection.Clear();
                 foreach (var item in content.Split(new string[] { Environment.NewLine, "\n" }, StringSplitOptions.RemoveEmptyEntries))
                 {
@@ -126,21 +126,21 @@ namespace Umbar_3.Classes
                                     break;
                             }
                             string comments = null;
-                            if (List != null)
+                            if (withComments != null)
                             {
                                 // A note carries over only when SNILS, INN, birth date and number
                                 // all match; if several old entries match, the first one's note
                                 // wins.
-                                var v1 = List.Where(x => x.SNILS == splitted[12].Trim()
+                                var matches = withComments.Where(x => x.SNILS == splitted[12].Trim()
                                           && x.INN == splitted[11].Trim()
                                           && x.DateBirthDate == splitted[10].Trim()
                                           && x.Number == splitted[1].Trim());
-                                if (v1.Count() > 0)
+                                if (matches.Count() > 0)
                                 {
-                                    string v = v1.Select(x => x.Comments).First();
-                                    if (!string.IsNullOrEmpty(v))
+                                    string comment = matches.Select(x => x.Comments).First();
+                                    if (!string.IsNullOrEmpty(comment))
                                     {
-                                        comments = v;
+                                        comments = comment;
                                     }
                                 }
                             }
@@ -176,7 +176,7 @@ namespace Umbar_3.Classes
                 Console.WriteLine(exc.ToString());
                 Logger.Write(Logger.TypeLogs.Employees, exc.ToString());
                 EmployeesCollection.Clear();
-                Previous?.ForEach(EmployeesCollection.Add);
+                previous?.ForEach(EmployeesCollection.Add);
                 return false;
             }
         }

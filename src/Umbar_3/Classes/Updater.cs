@@ -112,8 +112,8 @@ namespace Umbar_3.Classes
                 {
                     if (drive.IsReady == true && drive.DriveType == DriveType.Removable && drive.VolumeLabel == "---")
                     {
-                        var path3 = drive.RootDirectory + @"\Own Programs\Umbar\" + _file;
-                        Version _version = new Version(FileVersionInfo.GetVersionInfo(path3).FileVersion);
+                        var path_drivefile = drive.RootDirectory + @"\Own Programs\Umbar\" + _file;
+                        Version _version = new Version(FileVersionInfo.GetVersionInfo(path_drivefile).FileVersion);
                         if (_version > Assembly.GetExecutingAssembly().GetName().Version)
                         {
                             string path_bakfile = AppDomain.CurrentDomain.BaseDirectory + Path.GetFileName(_file) + ".bak.remote";
@@ -121,7 +121,7 @@ namespace Umbar_3.Classes
                             if (File.Exists(path_bakfile)) { File.Delete(path_bakfile); }
                             if (File.Exists(path_downloadedfile)) { File.Delete(path_downloadedfile); }                           
                             File.Move(AppDomain.CurrentDomain.BaseDirectory + _file, path_bakfile);
-                            File.Copy(path3, AppDomain.CurrentDomain.BaseDirectory + _file);
+                            File.Copy(path_drivefile, AppDomain.CurrentDomain.BaseDirectory + _file);
                             Process.Start(System.Windows.Application.ResourceAssembly.Location);
                             Process.GetCurrentProcess().Kill();
                             return Task.FromResult(true);
